@@ -33,7 +33,8 @@ namespace TaldeRia
         protected override IEnumerable<Toil> MakeNewToils()
         {
             this.FailOnDestroyedNullOrForbidden(ChargerInd);
-            this.FailOn(() => Charger == null || !Charger.HasStoredWastepacks());
+            // Once the pawn carries the packs, an emptied charger is the expected result, not a failure.
+            this.FailOn(() => Charger == null || (pawn.carryTracker.CarriedThing == null && !Charger.HasStoredWastepacks()));
 
             yield return Toils_Goto.GotoThing(ChargerInd, PathEndMode.Touch);
 

@@ -22,6 +22,10 @@ namespace Verse
 
 namespace RimWorld
 {
+    public class CompProperties_Power : CompProperties
+    {
+    }
+
     public class CompPowerTrader : ThingComp
     {
         public bool PowerOn { get; set; } = true;
@@ -41,6 +45,11 @@ namespace RimWorld
 
     public class CompProperties_ThingContainer : CompProperties
     {
+        public CompProperties_ThingContainer()
+        {
+            compClass = typeof(CompThingContainer);
+        }
+
         public int stackLimit = 1;
     }
 
@@ -53,6 +62,11 @@ namespace RimWorld
 
     public class CompProperties_Studiable : CompProperties
     {
+        public CompProperties_Studiable()
+        {
+            compClass = typeof(CompStudiable);
+        }
+
         public KnowledgeCategoryDef knowledgeCategory;
         public float anomalyKnowledge;
     }
@@ -63,6 +77,11 @@ namespace RimWorld
 
     public class CompProperties_BandNode : CompProperties
     {
+        public CompProperties_BandNode()
+        {
+            compClass = typeof(CompBandNode);
+        }
+
         public HediffDef hediff;
     }
 
@@ -85,6 +104,11 @@ namespace RimWorld
 
     public class CompProperties_Atomizer : CompProperties
     {
+        public CompProperties_Atomizer()
+        {
+            compClass = typeof(CompAtomizer);
+        }
+
         public ThingDef thingDef;
         public int ticksPerAtomize = 30000;
     }
