@@ -84,10 +84,10 @@ namespace TaldeRia
             {
                 Thing product = ThingMaker.MakeThing(bioferrite);
                 product.stackCount = UnityEngine.Mathf.Min(remaining, bioferrite.stackLimit);
+                remaining -= product.stackCount;
                 // Near mode lets each stack spill into nearby free cells when the drop cell is
                 // taken.
                 GenPlace.TryPlaceThing(product, dropCell, parent.Map, ThingPlaceMode.Near);
-                remaining -= product.stackCount;
             }
         }
 

@@ -67,10 +67,9 @@ namespace TaldeRia
             {
                 Thing meat = ThingMaker.MakeThing(meatDef);
                 meat.stackCount = System.Math.Min(remaining, meatDef.stackLimit);
+                remaining -= meat.stackCount;
 
                 GenPlace.TryPlaceThing(meat, dropCell, charger.Map, ThingPlaceMode.Near);
-
-                remaining -= meat.stackCount;
             }
         }
     }

@@ -56,6 +56,23 @@ namespace TaldeRia.Tests
             Assert.Equal(stacks, System.Linq.Enumerable.Count(map.AllThings, t => t.def.defName == "Bioferrite"));
         }
 
+        [Fact]
+        public void OutputTopsUpAStackAlreadyAtTheDropCellWithoutMakingMore()
+        {
+            Map map = World.NewMap();
+            LANDALIOMod.Settings.devourerAtomizeTicks = 1;
+            LANDALIOMod.Settings.bioferritePerWastepack = 3;
+            LANDALIOMod.Settings.fleshChargerWasteMultiplier = 2f;
+            AtomizerWithTwoPacks(map, "LANDALIO_DevourerAtomizer");
+            MechCharging(World.Spawn<Building_MechCharger>(map, "LANDALIO_FleshRecharger", 20, 5), 99.99f);
+            World.Spawn<Thing>(map, "Bioferrite", 5, 4).stackCount = 74;
+            World.Spawn<Thing>(map, "Meat_Twisted", 20, 4).stackCount = 10;
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => World.Tick(20)).Wait(5000), "placing the output did not finish");
+            Assert.Equal(80, World.Count(map, "Bioferrite"));
+            Assert.Equal(12, World.Count(map, "Meat_Twisted"));
+        }
+
         private static Pawn MechCharging(Building_MechCharger charger, float energy)
         {
             Pawn mech = World.Spawn<Pawn>(charger.Map, "LANDALIO_Mechimera", 6, 5);
