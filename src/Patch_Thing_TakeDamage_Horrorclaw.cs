@@ -36,17 +36,17 @@ namespace TaldeRia
             float factor = GetDamageFactor();
             // Treating values near 1 as 1 skips rewriting the damage when no reduction is set.
             if (factor >= 0.9999f)
-{
-    return;
-}
+            {
+                return;
+            }
 
-if (factor < 0f)
-{
-    factor = 0f;
-}
+            if (factor < 0f)
+            {
+                factor = 0f;
+            }
 
-// Example: 20 damage with factor 0.5 becomes 10; with factor 0 the hit deals none.
-dinfo.SetAmount(dinfo.Amount * factor);
+            // Example: 20 damage with factor 0.5 becomes 10; with factor 0 the hit deals none.
+            dinfo.SetAmount(dinfo.Amount * factor);
         }
 
         private static float GetDamageFactor()
