@@ -195,14 +195,7 @@ namespace TaldeRia
         {
             try
             {
-                IThingHolder holder = this as IThingHolder;
-                if (holder == null)
-                {
-                    DebugLog("GetHeldSubject: this is not IThingHolder.");
-                    return null;
-                }
-
-                ThingOwner owner = holder.GetDirectlyHeldThings();
+                ThingOwner owner = GetDirectlyHeldThings();
                 if (owner == null)
                 {
                     DebugLog("GetHeldSubject: GetDirectlyHeldThings returned null.");
@@ -547,8 +540,6 @@ namespace TaldeRia
                     continue;
                 }
 
-                CompProperties props = comp.props;
-
                 if (!IsStudiableComp(comp))
                 {
                     continue;
@@ -556,7 +547,7 @@ namespace TaldeRia
 
                 // Read by member name through reflection, so any props type that has a field or
                 // property called knowledgeCategory is accepted.
-                object value = TryReadMember(props, "knowledgeCategory");
+                object value = TryReadMember(comp.props, "knowledgeCategory");
                 if (value != null)
                 {
                     return value.ToString();
@@ -594,14 +585,12 @@ namespace TaldeRia
                     continue;
                 }
 
-                CompProperties props = comp.props;
-
                 if (!IsStudiableComp(comp))
                 {
                     continue;
                 }
 
-                float currentValue = TryReadFloatMember(props, "anomalyKnowledge");
+                float currentValue = TryReadFloatMember(comp.props, "anomalyKnowledge");
                 if (currentValue > biggestValue)
                 {
                     biggestValue = currentValue;

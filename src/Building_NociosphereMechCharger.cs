@@ -176,8 +176,7 @@ namespace TaldeRia
                     return;
                 }
 
-                Pawn pawn = targets[i];
-                TryChargePawn(pawn, chargePerPawn);
+                TryChargePawn(targets[i], chargePerPawn);
             }
         }
 
@@ -433,7 +432,7 @@ namespace TaldeRia
 
             // Counts the pending fraction as well as whole packs. Example: 6 packs plus 0.5
             // progress with capacity 15 shows 6.5 / 15 × 100 = 43.3%.
-            float wastePercent = ((float)CurrentWastepackCount() + wirelessWasteProgress) / (float)WastepackCapacity() * 100f;
+            float wastePercent = (CurrentWastepackCount() + wirelessWasteProgress) / WastepackCapacity() * 100f;
             lines.Add("LANDALIO_NociosphereCharger_InspectWasteCompact".Translate(wastePercent.ToString("0.#")));
 
             CompProperties_NociosphereMechCharger props = NociosphereProps;

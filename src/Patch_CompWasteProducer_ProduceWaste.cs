@@ -26,8 +26,7 @@ namespace TaldeRia
                 return true;
             }
 
-            int rawAmount = amountToMake;
-            int producedAmount = FleshRechargerUtility.ApplyWasteMultiplier(rawAmount);
+            int producedAmount = FleshRechargerUtility.ApplyWasteMultiplier(amountToMake);
 
             // When the multiplier rounds the amount to zero, the original still stays skipped, so
             // nothing at all is produced.

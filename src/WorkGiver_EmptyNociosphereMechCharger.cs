@@ -36,8 +36,7 @@ namespace TaldeRia
 
             for (int i = 0; i < buildings.Count; i++)
             {
-                Building building = buildings[i];
-                Building_NociosphereMechCharger charger = building as Building_NociosphereMechCharger;
+                Building_NociosphereMechCharger charger = buildings[i] as Building_NociosphereMechCharger;
                 if (charger != null)
                 {
                     yield return charger;
