@@ -161,7 +161,7 @@ namespace TaldeRia
             }
 
             float chargePerDay = props.baseChargePerDay * LANDALIOMod.Settings.nociosphereChargeMultiplier;
-            float totalCharge = chargePerDay * props.intervalTicks / 60000f;
+            float totalCharge = chargePerDay * props.intervalTicks / GenDate.TicksPerDay;
             float chargePerPawn = totalCharge / targets.Count;
             lastChargePerPawn = chargePerPawn;
 

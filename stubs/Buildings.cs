@@ -171,7 +171,7 @@ namespace RimWorld
     /// </summary>
     public class Building_MechCharger : Building
     {
-        private const float ChargePerTick = 50f / 60000f;
+        private const float ChargePerTick = 50f / GenDate.TicksPerDay;
         private Pawn currentlyCharging;
         private float wasteProgress;
 

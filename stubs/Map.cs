@@ -191,6 +191,11 @@ namespace Verse
         }
     }
 
+    public static class GenDate
+    {
+        public const int TicksPerDay = 60000;
+    }
+
     public static class Gen
     {
         public static bool IsHashIntervalTick(this Thing thing, int interval) => thing.IsHashIntervalTick(interval, 1);
